@@ -4,14 +4,11 @@ using System.Linq;
 using Zentevik.Obtedex.TherapyDataContainers.Exception;
 using Encore.DI;
 using Encore.EDI.DataContainers;
-using Encore.DAL.Interface.Reminder;
-using Encore.DAL.Interface.Companies;
 using Encore.DAL.Interface.BulkImport;
 using Encore.EDI.DataContainers.Import;
 using Encore.SqlServer.Contract;
 using Encore.DAL.Interface.EDIBulkImport;
 using Encore.Exception;
-using Encore.DataContainers.BulkImport;
 using Encore.DataContainers;
 using Encore.DataContainers.Communications;
 using Encore.DataContainers.Prescription;
@@ -470,10 +467,14 @@ namespace Encore.BulkImport
             } 
             else
             {
-                // Load all compliance elements into one collection
+                // Load all compliance elements into one collection: the MASKFITTING and RX lists
+                // are added to the MLEVENTS list
+                List<EntityMapping> maskFittingMappings, rxMappings;
                 this._bida.GetEntityMappings(companyId, EntityType.MLEVENTS, out entityMappings);
-                this._bida.GetEntityMappings(companyId, EntityType.MASKFITTING, out entityMappings);
-                this._bida.GetEntityMappings(companyId, EntityType.RX, out entityMappings);
+                this._bida.GetEntityMappings(companyId, EntityType.MASKFITTING, out maskFittingMappings);
+                this._bida.GetEntityMappings(companyId, EntityType.RX, out rxMappings);
+                entityMappings.AddRange(maskFittingMappings);
+                entityMappings.AddRange(rxMappings);
             }
         }
 

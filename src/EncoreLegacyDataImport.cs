@@ -5,21 +5,21 @@ using System.Collections;
 using Encore.BL;
 using Encore.DI;
 using Encore.SqlServer.Contract;
-using Philips.Respironics.TherapyParsing.Main;
+using Zentevik.Obtedex.TherapyParsing.Main;
 using Encore.DAL.Interface;
 using Encore.DAL.Interface.PatientTherapyData;
 using Encore.DataContainers;
 using Encore.Exception;
 using System.IO;
-using Philips.Respironics.TherapyDataContainers.Exception;
+using Zentevik.Obtedex.TherapyDataContainers.Exception;
 using Encore.EDI.DataContainers.Types.Interaction;
 using Encore.EDI.DataContainers;
 using Encore.Logger;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
-using TDP = Philips.Respironics.TherapyDataContainers;
-using TDPPartial = Philips.Respironics.TherapyDataContainers.PTD;
-using Philips.Respironics.TherapyParsing.XmlEncorePro;
+using TDP = Zentevik.Obtedex.TherapyDataContainers;
+using TDPPartial = Zentevik.Obtedex.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyParsing.XmlEncorePro;
 using Encore.Utilities;
 using Encore.EDI.DataContainers.Import;
 using Encore.BL.DataParsing;
@@ -50,7 +50,7 @@ namespace Encore.BulkImport
             Stream stream = null;
             try 
             {
-                stream = new MemoryStream(Philips.Respironics.Compression.Compression.Decompress(work.ComplianceData,work.Compression));
+                stream = new MemoryStream(Zentevik.Obtedex.Compression.Compression.Decompress(work.ComplianceData,work.Compression));
 
                 if (stream != null)
                 {

@@ -1,0 +1,9 @@
+using Encore.DataContainers.Communications;
+
+namespace Encore.DAL.Interface.EDIBulkImport
+{
+    public interface IEDIImportDataAccess
+    {
+        void InsertNote(Note note);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Encore.DataContainers.Communications
+{
+    public enum NotificationEvent
+    {
+        EDI_ACTION
+    }
+}

@@ -1,0 +1,7 @@
+namespace Encore.DataContainers.Communications
+{
+    public enum NotificationType
+    {
+        EDI_JOB_SET_COMPLETED
+    }
+}

@@ -1,0 +1,10 @@
+namespace Encore.EDI.DataContainers.Import
+{
+    public class EDIPatientJob
+    {
+        public int Id { get; set; }
+        public int EDIJobSetID { get; set; }
+        public string EntityIdentifier { get; set; }
+        public EDIJobStatus Status { get; set; }
+    }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the outside therapy-data library's Compression helper: a small working replacement written for this project.
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace Zentevik.Obtedex.Compression
+{
+    /// <summary>Decompresses stored therapy data.</summary>
+    public static class Compression
+    {
+        /// <summary>Returns the data as given (None) or inflated (GZip).</summary>
+        public static byte[] Decompress(byte[] data, global::Compression.CompressionTypes compression)
+        {
+            if (data == null)
+            {
+                throw new ArgumentNullException(nameof(data));
+            }
+            switch (compression)
+            {
+                case global::Compression.CompressionTypes.None:
+                    return data;
+                case global::Compression.CompressionTypes.GZip:
+                    using (MemoryStream input = new MemoryStream(data))
+                    using (GZipStream gzip = new GZipStream(input, CompressionMode.Decompress))
+                    using (MemoryStream output = new MemoryStream())
+                    {
+                        gzip.CopyTo(output);
+                        return output.ToArray();
+                    }
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(compression), compression, "Unknown compression type.");
+            }
+        }
+    }
+}
