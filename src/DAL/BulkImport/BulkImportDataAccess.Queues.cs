@@ -12,6 +12,11 @@ namespace Encore.DAL
     {
         #region Queues
 
+        public void SetEDIEntityJobPriority(int ediEntityJobId, int priority)
+        {
+            throw new NotImplementedException("Issue 4 delivers this");
+        }
+
         public int GetEDIHighPriorityJobCountForJobSet(int ediEntityJobId)
         {
             throw new NotImplementedException("Issue 4 delivers this");

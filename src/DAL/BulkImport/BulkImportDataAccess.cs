@@ -140,11 +140,6 @@ namespace Encore.DAL
             throw new NotImplementedException("Issue 3 delivers this");
         }
 
-        public void SetEDIEntityJobPriority(int ediEntityJobId, int priority)
-        {
-            throw new NotImplementedException("Issue 3 delivers this");
-        }
-
         public void SetEDIEntityJobInteractionDataSuccess(int ediEntityJobId, bool success)
         {
             throw new NotImplementedException("Issue 3 delivers this");

@@ -41,7 +41,6 @@ namespace Encore.DAL.Interface.BulkImport
         void GetEDIJobStatus(int ediJobId, out EDIJobStatus ediJobStatus);
         void GetEDIJobStatus(int ediJobId, string machineId, out EDIJobStatus ediJobStatus);
         void GetEDIJobStatus(int ediJobId, string machineId, out EDIJobStatus ediJobStatus, out int ediJobSetId);
-        void SetEDIEntityJobPriority(int ediEntityJobId, int priority);
         void SetEDIEntityJobInteractionDataSuccess(int ediEntityJobId, bool success);
         bool GetEDIInteractionStatus(int companyId, int ediEntityJobId);
         IList<int> GetStalledEDIEntityJobs(TimeSpan stallTime);
@@ -50,6 +49,7 @@ namespace Encore.DAL.Interface.BulkImport
         #endregion
 
         #region Queues
+        void SetEDIEntityJobPriority(int ediEntityJobId, int priority);
         int GetEDIHighPriorityJobCountForJobSet(int ediEntityJobId);
         void InsertEDIComplianceImportJob(int ediEntityJobId, byte[] complianceData, EDIDataSourceType dataSourceType, CompressionTypes compression);
         IList<int> GetEDIComplianceImportJobs(int requestedAmount, bool highPriority);
