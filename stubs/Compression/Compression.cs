@@ -1,5 +1,4 @@
 // Stand-in for the outside therapy-data library's Compression helper: a small working replacement written for this project.
-using System;
 using System.IO;
 using System.IO.Compression;
 
@@ -11,24 +10,15 @@ namespace Zentevik.Obtedex.Compression
         /// <summary>Returns the data as given (None) or inflated (GZip).</summary>
         public static byte[] Decompress(byte[] data, global::Compression.CompressionTypes compression)
         {
-            if (data == null)
+            if (compression == global::Compression.CompressionTypes.None)
             {
-                throw new ArgumentNullException(nameof(data));
+                return data;
             }
-            switch (compression)
+            using (GZipStream gzip = new GZipStream(new MemoryStream(data), CompressionMode.Decompress))
+            using (MemoryStream output = new MemoryStream())
             {
-                case global::Compression.CompressionTypes.None:
-                    return data;
-                case global::Compression.CompressionTypes.GZip:
-                    using (MemoryStream input = new MemoryStream(data))
-                    using (GZipStream gzip = new GZipStream(input, CompressionMode.Decompress))
-                    using (MemoryStream output = new MemoryStream())
-                    {
-                        gzip.CopyTo(output);
-                        return output.ToArray();
-                    }
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(compression), compression, "Unknown compression type.");
+                gzip.CopyTo(output);
+                return output.ToArray();
             }
         }
     }

@@ -1,6 +1,4 @@
 // Stand-in for the outside therapy-parsing library's TherapyDataValidation: a small working replacement written for this project.
-using System;
-using System.Globalization;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
 
@@ -12,24 +10,16 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
         /// <summary>Finds a missing serial number and sessions without therapy time.</summary>
         public static ValidationResults ValidateTherapyDeviceData(PatientTherapyDeviceData ptd)
         {
-            if (ptd == null)
-            {
-                throw new ArgumentNullException(nameof(ptd));
-            }
             ValidationResults results = new ValidationResults();
             if (string.IsNullOrWhiteSpace(ptd.SerialNumber))
             {
                 results.AddResult(new ValidationResult("The device serial number is missing."));
             }
-            if (ptd.Sessions != null)
+            foreach (TherapySession session in ptd.Sessions)
             {
-                foreach (TherapySession session in ptd.Sessions)
+                if (session.TherapySeconds <= 0)
                 {
-                    if (session.TherapySeconds <= 0)
-                    {
-                        string start = session.Start.ToString("o", CultureInfo.InvariantCulture);
-                        results.AddResult(new ValidationResult("The session starting " + start + " has no therapy time (" + session.TherapySeconds + " seconds)."));
-                    }
+                    results.AddResult(new ValidationResult("The session starting " + session.Start.ToString("o") + " has no therapy time."));
                 }
             }
             return results;
