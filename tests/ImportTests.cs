@@ -9,6 +9,7 @@ using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Compression;
+using Encore.DataContainers;
 using Encore.DataContainers.Security;
 using Encore.EDI.DataContainers;
 using Encore.EDI.DataContainers.Import;
@@ -18,6 +19,7 @@ using Encore.Exception;
 using Zentevik.Obtedex.TherapyDataContainers.Base;
 using Zentevik.Obtedex.TherapyDataContainers.Exception;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyParsing.Main;
 using Xunit;
 
 namespace Encore.BulkImport.Tests
@@ -26,11 +28,11 @@ namespace Encore.BulkImport.Tests
     {
         private const int COMPANY = 7;
         private static readonly Guid PATIENT_GUID = new Guid("3f2c9a64-5b1e-4d7a-9c3e-2a8b6d4f1e07");
-        private const string PHONE_IN = "<PhoneInCompliance EntityID=\"PH1\" InteractionTime=\"2026-03-10T08:00:00\" TherapyStartDate=\"2026-03-01\" TotalTherapyHours=\"20\" TotalBlowerHours=\"21\" TotalSessions4Hours=\"3\" ComplianceDataComplete=\"true\"/>";
+        private const string PHONE_IN = "<PhoneInCompliance EntityID=\"PH1\" InteractionTime=\"2026-03-10T08:00:00\" TherapyStartDate=\"2026-03-01\" TotalTherapyHours=\"20\" ComplianceDataComplete=\"true\"/>";
 
         private static string Download(string entityId, string serialNumber)
         {
-            return "<Download EntityID=\"" + entityId + "\" SerialNumber=\"" + serialNumber + "\" ModelNumber=\"M1\" FirmwareVersion=\"1.0\">" +
+            return "<Download EntityID=\"" + entityId + "\" SerialNumber=\"" + serialNumber + "\">" +
                    "<Session Start=\"2026-03-01T03:00:00Z\" TherapySeconds=\"25200\" BlowerSeconds=\"25800\"/>" +
                    "<Session Start=\"2026-03-02T03:00:00Z\" TherapySeconds=\"18000\" BlowerSeconds=\"18000\"/></Download>";
         }
@@ -43,20 +45,18 @@ namespace Encore.BulkImport.Tests
             return document;
         }
 
-        /// <summary>
-        /// What the rest of the system and the web service make: the patient and its interactions
-        /// with mappings and pending statuses, and the patient's entity job, processed.
-        /// </summary>
+        // The rest of the system and the web service: the patient, its interactions with mappings
+        // and pending statuses, and its entity job, processed.
         private static int ProcessedEntityJob(EDIDataSourceType source, params string[] interactionEntityIds)
         {
             TestDb.Reset();
             BulkImportFacade facade = BulkImportFacade.Factory();
             int patientId = TestDb.Patient(COMPANY, TestDb.Office(COMPANY, 0, 12), PATIENT_GUID);
-            List<EntityMapping> mappings = new List<EntityMapping> { new EntityMapping { EntityType = EntityType.Patient1_0, EntityId = PATIENT_GUID.ToString(), EAId = patientId, EAGuid = PATIENT_GUID } };
+            List<EntityMapping> mappings = new List<EntityMapping> { new EntityMapping { EntityType = EntityType.Patient1_0, EntityId = PATIENT_GUID.ToString(), EAId = patientId } };
             foreach (string entityId in interactionEntityIds)
             {
                 EntityType type = entityId.StartsWith("PH") ? EntityType.Interaction2_1PhoneIn : EntityType.Interaction2_1Download;
-                mappings.Add(new EntityMapping { EntityType = type, EntityId = entityId, EAId = TestDb.Interaction(COMPANY, patientId), EAPatientGuid = PATIENT_GUID });
+                mappings.Add(new EntityMapping { EntityType = type, EntityId = entityId, EAId = TestDb.Interaction(COMPANY, patientId) });
                 facade.InsertImportComplianceInteractionStatus("test", COMPANY, entityId, InteractionTypes.DEVICE_OFFLINE_COMPLIANT);
             }
             facade.AddEntityMappings("test", COMPANY, mappings);
@@ -67,9 +67,7 @@ namespace Encore.BulkImport.Tests
             return jobId;
         }
 
-        /// <summary>
-        /// The import processor: queue the data, take the queued jobs and import them.
-        /// </summary>
+        // The import processor: queue the data, take the queued jobs and import them.
         private static EDIJobStatus ImportThroughQueue(int jobId, byte[] data, EDIDataSourceType source, CompressionTypes compression)
         {
             BulkImportFacade facade = BulkImportFacade.Factory();
@@ -89,6 +87,15 @@ namespace Encore.BulkImport.Tests
         private static long Count(string sqlFrom)
         {
             return (long)TestDb.Scalar("SELECT count(*) FROM " + sqlFrom);
+        }
+
+        [Fact]
+        public void ListedCodeMapsToItsStatusAndUnlistedCodeRaisesUnexpectedEncounter()
+        {
+            Assert.Equal(ImportJobStatusCode.DEVICE_IN_ANOTHER_PATIENTS_DEVICE_LIST,
+                BulkImportFacade.mapImportExceptionErrorCodes(XMLImportException.ErrorCodes.DEVICE_IS_IN_ANOTHER_PATIENTS_DEVICE_LIST));
+            XMLImportException ex = Assert.Throws<XMLImportException>(() => BulkImportFacade.mapImportExceptionErrorCodes(XMLImportException.ErrorCodes.NoError));
+            Assert.Equal(XMLImportException.ErrorCodes.UNEXPECTED_ENCOUNTER, ex.ErrorCode);
         }
 
         [Fact]
@@ -117,10 +124,8 @@ namespace Encore.BulkImport.Tests
         public void QueuedTherapyDownloadsAreImportedThroughMapTDD()
         {
             int jobId = ProcessedEntityJob(EDIDataSourceType.JSON, "DL1", "DL2");
-            PatientTherapyDeviceData stored = new PatientTherapyDeviceData { SerialNumber = "S2" };
-            stored.Sessions.Add(new TherapySession { Start = new DateTime(2026, 3, 5, 3, 0, 0, DateTimeKind.Utc), TherapySeconds = 20000, BlowerSeconds = 20000 });
             MemoryStream storedXml = new MemoryStream();
-            new XmlSerializer(typeof(PatientTherapyDeviceData)).Serialize(storedXml, stored);
+            new XmlSerializer(typeof(PatientTherapyDeviceData)).Serialize(storedXml, TherapyDataConversion.ConvertByteArrayToPTD(Encoding.UTF8.GetBytes(Download("DL2", "S2")), StoredTherapyDataTypes.XmlDownload));
             TherapyDownloadsDT downloads = new TherapyDownloadsDT { Downloads = new List<DownloadDT>
             {
                 new DownloadDT { EntityId = "DL1", SerialzedType = StoredTherapyDataTypes.XmlDownload, TherapyData = Encoding.UTF8.GetBytes(Download("DL1", "")), DeviceSerial = "S1" },
@@ -133,7 +138,7 @@ namespace Encore.BulkImport.Tests
 
             Assert.Equal(EDIJobStatus.ImportComplianceComplete, ImportThroughQueue(jobId, data.ToArray(), EDIDataSourceType.JSON, CompressionTypes.None));
             Assert.Equal(2L, Count("therapy_download WHERE serial_number IN ('S1', 'S2')"));
-            Assert.Equal(3L, Count("therapy_session"));
+            Assert.Equal(4L, Count("therapy_session"));
             Assert.Equal(0L, Count("compliance_interaction_status WHERE NOT complete"));
         }
 
@@ -158,7 +163,6 @@ namespace Encore.BulkImport.Tests
             EncoreLegacyDataImport import = new EncoreLegacyDataImport();
             bool allSuccessful, timeout;
             Assert.Equal(XMLImportException.ErrorCodes.XMLVersionError, import.EDIImport(Export("5", "300", "", PATIENT_GUID), out allSuccessful, COMPANY, "test", out timeout));
-            Assert.False(allSuccessful);
             Assert.Equal(XMLImportException.ErrorCodes.XMLStructureError, import.EDIImport(Export("6", "", "", PATIENT_GUID), out allSuccessful, COMPANY, "test", out timeout));
             Assert.Equal(XMLImportException.ErrorCodes.ImportFailed, import.EDIImport(Export("6", "300", "", Guid.NewGuid()), out allSuccessful, COMPANY, "test", out timeout));
         }

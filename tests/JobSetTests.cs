@@ -36,21 +36,25 @@ namespace Encore.BulkImport.Tests
         }
 
         [Fact]
-        public void CompanyJobSetsListedWithCounts()
+        public void CompanyJobSetsListedWithCountsAndDisplayStatus()
         {
             TestDb.Reset();
-            int open = Set(1), done = Set(1), old = Set(1);
+            int open = Set(1), done = Set(1), old = Set(1), failed = Set(1);
             Set(2);
             Job(open, PROCESSED);
             Job(open, CREATED_NEW);
             Job(done, ImportComplianceComplete);
             F.SetEDIJobSetStatus(done, EDIJobSetStatus.COMPLETED, "m1");
+            Job(failed, ImportComplianceComplete);
+            Job(failed, CANCELLED);
+            F.SetEDIJobSetStatus(failed, EDIJobSetStatus.COMPLETED, "m1");
             Age("edi_job_set", old);
 
             Assert.Equal(new[] { open, old }, F.GetActiveEDIJobSetsForCompany(1).ConvertAll(s => s.Id));
             List<EDIJobSet> sets = F.GetEDIJobSetsForCompanyStatus(1, 1);
             Assert.Equal((1, 1), (sets[0].PatientsImported, sets[0].PatientsNotImported));
-            Assert.Equal(new[] { EDIJobSetDisplayStatus.NEW, EDIJobSetDisplayStatus.COMPLETED, EDIJobSetDisplayStatus.NEW_TRASHABLE },
+            Assert.Equal(new[] { EDIJobSetDisplayStatus.NEW, EDIJobSetDisplayStatus.COMPLETED, EDIJobSetDisplayStatus.NEW_TRASHABLE,
+                EDIJobSetDisplayStatus.COMPLETED_WITH_ERRORS },
                 sets.ConvertAll(s => s.DisplayStatus));
         }
 
@@ -167,17 +171,6 @@ namespace Encore.BulkImport.Tests
             F.SetEDIJobSetStatus(other, EDIJobSetStatus.COMPLETED, "m1");
             Assert.Equal(ENTERED_QUEUE, Status(otherJob, "m2"));
             Assert.Equal(EDIJobSetStatus.NEW, F.GetJobSetInfo(other).Status);
-        }
-
-        [Fact]
-        public void CompletedSetWithJobNotImportedShowsCompletedWithErrors()
-        {
-            TestDb.Reset();
-            int set = Set(1);
-            Job(set, ImportComplianceComplete);
-            Job(set, CANCELLED);
-            F.SetEDIJobSetStatus(set, EDIJobSetStatus.COMPLETED, "m1");
-            Assert.Equal(EDIJobSetDisplayStatus.COMPLETED_WITH_ERRORS, Assert.Single(F.GetEDIJobSetsForCompanyStatus(1, 1)).DisplayStatus);
         }
 
         [Fact]

@@ -112,11 +112,13 @@ namespace Encore.BulkImport.Tests
         }
 
         [Fact]
-        public void ComplianceStatusIsPendingUntilUpdated()
+        public void ComplianceStatusIsPendingUntilUpdatedOnlyForDeviceTypesAndStubsAreArchived()
         {
             int interactionId;
             int jobSetId = PatientWithInteraction(out interactionId);
             this._facade.InsertImportComplianceInteractionStatus("tester", 1, "D1", InteractionTypes.DEVICE_OFFLINE_COMPLIANT);
+            this._facade.InsertImportComplianceInteractionStatus("tester", 1, "D3", (InteractionTypes)99);
+            Assert.Equal(1L, TestDb.Scalar("SELECT count(*) FROM compliance_interaction_status"));
 
             Assert.False(this._facade.IsImportComplianceInteractionComplete(1, "D1"));
             Assert.Equal(1, this._facade.GetIncompleteComplianceCountForEDIImportPatient(1, this._patientGuid));
@@ -128,21 +130,7 @@ namespace Encore.BulkImport.Tests
             Assert.True(this._facade.IsImportComplianceInteractionComplete(1, "D2"));
             Assert.Equal(0, this._facade.GetIncompleteComplianceCountForEDIImportPatient(1, this._patientGuid));
             Assert.Equal(0, this._facade.GetPatientsPendingComplianceCountbyJobSet(1, jobSetId));
-        }
 
-        [Fact]
-        public void OtherInteractionTypeWritesNoStatusRow()
-        {
-            TestDb.Reset();
-            this._facade.InsertImportComplianceInteractionStatus("tester", 1, "D1", (InteractionTypes)99);
-            Assert.Equal(0L, TestDb.Scalar("SELECT count(*) FROM compliance_interaction_status"));
-        }
-
-        [Fact]
-        public void DeletedComplianceStubIsArchivedNotRemoved()
-        {
-            int interactionId;
-            PatientWithInteraction(out interactionId);
             this._facade.DeleteEDIComplianceInteractionStub(interactionId, "tester", 1);
             Assert.Equal("ARCHIVED", TestDb.Scalar("SELECT status FROM interaction WHERE id = $1", interactionId));
         }

@@ -15,7 +15,7 @@ namespace Encore.BulkImport.Tests
             return TestDb.Patient(1, TestDb.Office(1, offset, startHour), Guid.NewGuid());
         }
 
-        /// <summary>One session a day from the first start on, of the given therapy seconds (blower one minute more).</summary>
+        // One session a day from the first start on; blower one minute longer than therapy.
         private static void Sessions(int patientId, DateTime first, int days, int seconds)
         {
             TestDb.Scalar("INSERT INTO therapy_session (patient_id, interaction_id, start_time, therapy_seconds, blower_seconds) " +
@@ -27,7 +27,7 @@ namespace Encore.BulkImport.Tests
             TestDb.Scalar("INSERT INTO entity_setting (entity_type, entity_id, name, value) VALUES ($1, $2, $3, $4)", entityType, entityId, name, value);
         }
 
-        /// <summary>Summarizes, scores as the given user and returns "quick/usage/total/user" (empty for null).</summary>
+        // Summarizes, scores and returns "quick/usage/total/user".
         private static string Score(int patientId)
         {
             BulkImportFacade.Factory().UpdateAllPatientSummarizedData(patientId);
