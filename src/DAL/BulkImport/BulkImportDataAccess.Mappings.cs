@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Compression;
-using Encore.DAL.Interface.BulkImport;
 using Encore.EDI.DataContainers;
 using Encore.EDI.DataContainers.Import;
-using Encore.EDI.DataContainers.Types.People;
 
 namespace Encore.DAL
 {
