@@ -150,10 +150,15 @@ namespace Encore.BulkImport.Tests
             Assert.Throws<EncoreNetException>(() => mapper.Execute());
             Thread.CurrentPrincipal = null;
 
-            int jobId = ProcessedEntityJob(EDIDataSourceType.CSV, "DL1");
-            new EncoreLegacyDataImport().DoPatientImportWork(Export("6", "300", Download("DL1", ""), PATIENT_GUID), COMPANY, "test", jobId);
-            Assert.Equal(EDIJobStatus.ImportComplianceIncomplete, Status(jobId));
-            Assert.Equal(0L, Count("therapy_session"));
+            int jobId = ProcessedEntityJob(EDIDataSourceType.CSV, "DL1", "DL2");
+            byte[] xml = Encoding.UTF8.GetBytes(Export("6", "300", Download("DL1", "") + Download("DL2", "S2"), PATIENT_GUID).OuterXml);
+            Assert.Equal(EDIJobStatus.ImportComplianceIncomplete, ImportThroughQueue(jobId, xml, EDIDataSourceType.CSV, CompressionTypes.None));
+            Assert.Equal(2L, Count("therapy_session"));
+
+            // Polled again, the download already imported is not stored twice.
+            new EncoreLegacyDataImport().DoPatientImportWork(BulkImportFacade.Factory().GetEDIComplianceImportJobs(5, false)[0]);
+            Assert.Equal(1L, Count("therapy_download"));
+            Assert.Equal(2L, Count("therapy_session"));
         }
 
         [Fact]

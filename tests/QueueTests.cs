@@ -46,7 +46,7 @@ namespace Encore.BulkImport.Tests
             int csvJobId = Queue(Set(EDIDataSourceType.CSV), "P2");
 
             IList<EDIComplianceImportJob> jobs = Facade.GetEDIComplianceImportJobs(5, false);
-            Assert.Equal(new object[] { csvJobId, EDIComplianceImportJobType.TherapyXML }, new object[] { jobs[1].EDIEntityJobID, jobs[1].ImportJobType });
+            Assert.Equal(new object[] { csvJobId, EDIComplianceImportJobType.TherapyDeviceData }, new object[] { jobs[1].EDIEntityJobID, jobs[1].ImportJobType });
             EDIComplianceImportJob job = jobs[0];
             Assert.Equal(new object[] { jobId, 7, "P1", false, "ann", CompressionTypes.GZip, EDIComplianceImportJobType.TherapyDeviceData },
                 new object[] { job.EDIEntityJobID, job.CompanyID, job.EntityIdentifier, job.AllInteractionDataSuccessful, job.UserName, job.Compression, job.ImportJobType });

@@ -53,7 +53,7 @@ namespace Encore.DAL
         public EDIComplianceImportJob GetEDIComplianceImportJob(int ediEntityJobId)
         {
             List<EDIComplianceImportJob> jobs = SqlHelper.Query("SELECT q.entity_job_id, j.company_id, j.entity_identifier, j.interaction_data_success, s.user_name, " +
-                "q.data, q.compression, s.data_source_type FROM edi_compliance_import_queue q JOIN edi_entity_job j ON j.id = q.entity_job_id " +
+                "q.data, q.compression, q.data_source_type FROM edi_compliance_import_queue q JOIN edi_entity_job j ON j.id = q.entity_job_id " +
                 "JOIN edi_job_set s ON s.id = j.job_set_id WHERE q.entity_job_id = $1",
                 r => new EDIComplianceImportJob
                 {
