@@ -678,8 +678,9 @@ namespace Encore.BulkImport
 					}
 				} // foreach
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				Log.LogError("Error while getting EDI compliance import jobs.", ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 			}//catch
 
 			return ediComplianceImportJobs;
@@ -811,8 +812,9 @@ namespace Encore.BulkImport
                 }
 
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Log.LogError("Error while getting EDI patient creation jobs.", ex, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
             }//catch
 
             return ediPatientCreationJobs;

@@ -106,6 +106,7 @@ namespace Encore.BulkImport
                     {
                         TherapyDownloadsDT therapyDownloads = null;
                         BinaryFormatter binaryFormatter = new BinaryFormatter();
+                        binaryFormatter.Binder = new TherapyDownloadsBinder();
                         therapyDownloads = (TherapyDownloadsDT)binaryFormatter.Deserialize(stream);
                         stream.Dispose();
                         stream = null;
@@ -126,6 +127,9 @@ namespace Encore.BulkImport
             catch (System.Exception ex)
             {
                 isValid = false;
+                Log.LogError("An error occured while executing DoPatientImportWork.", ex,
+                     MethodBase.GetCurrentMethod().DeclaringType);
+                FinishPatientImportWork(false, work.EDIEntityJobID, work.UserName, true, false);
             }
             finally
             {
@@ -223,7 +227,6 @@ namespace Encore.BulkImport
 
             foreach (DownloadDT downloadDT in therapyDownloads.Downloads)
             {
-                insertTimeout = false;
                 if (!bulkImportFacade.IsImportComplianceInteractionComplete(companyId, downloadDT.EntityId))
                 {
                     IDALTransaction tranMgr = (IDALTransaction)DIContext.GetObject("DALTransaction");
@@ -232,7 +235,6 @@ namespace Encore.BulkImport
                     {
 
                         tranMgr.BeginTransaction();
-                        complianceInsertError = false;
 
 
                         MapTDD tdpMapper = new MapTDD();
@@ -262,7 +264,10 @@ namespace Encore.BulkImport
                     }
                     catch (System.Exception ex)
                     {
+                        Log.LogError("Unable to insert download " + downloadDT.EntityId, ex,
+                            MethodBase.GetCurrentMethod().DeclaringType);
                         complianceInsertError = true;
+                        entityJobAllInteractionsSuccessful = false;
                         tranMgr.RollbackTransaction();
                     }
 
@@ -388,12 +393,11 @@ namespace Encore.BulkImport
                                         if (patientId > 0)
                                         {
                                             interactionsNode = Utility.GetChildNode(patientNode, "Interactions");
+                                            tdpInteractionDataList = new List<TDP.InteractionData>();
+                                            xmlDownloads = new List<XmlDocument>();
 
                                             if (interactionsNode != null)
                                             {
-                                                tdpInteractionDataList = new List<TDP.InteractionData>();
-                                                xmlDownloads = new List<XmlDocument>();
-
                                                 EDIComplianceAssign assign =
                                                     new EDIComplianceAssign(
                                                         interactionsNode,
@@ -408,6 +412,7 @@ namespace Encore.BulkImport
                                                 allInteractionsSuccessful = false;
                                             }
 
+                                            bool earlierInsertTimeOut = insertTimeOut;
                                             bool isDownloadsAdd = false;
                                             if (!AddEDIDownloads(xmlDownloads, patientId, companyId, userName, out insertTimeOut))
                                             {
@@ -425,6 +430,9 @@ namespace Encore.BulkImport
                                                 if (isUpdateStatsTimeout)
                                                     insertTimeOut = isUpdateStatsTimeout;
                                             }
+
+                                            // An earlier patient's time-out still holds for the whole file.
+                                            insertTimeOut = insertTimeOut || earlierInsertTimeOut;
 
                                             if (isDownloadsAdd)
                                             {
@@ -597,6 +605,7 @@ namespace Encore.BulkImport
                     foreach (XmlDocument download in downloads)
                     {
                         deleteInteractionId = 0;
+                        bool downloadCommitted = false;
                         try
                         {
                             tranMgr.BeginTransaction();
@@ -630,6 +639,7 @@ namespace Encore.BulkImport
                                     isValid = false;
                                 }
                                 tranMgr.CommitTransaction();
+                                downloadCommitted = reinsertDownload && deleteInteractionId > 0;
                             }
                         }
                         catch (System.Exception ex)
@@ -642,7 +652,7 @@ namespace Encore.BulkImport
                         }
 
                         //This means the transaction completed without error
-                        if (isValid)
+                        if (downloadCommitted)
                         {
                             DataStore.PublishTherapyDataReceived(deleteInteractionId);
                         }
@@ -712,6 +722,25 @@ namespace Encore.BulkImport
                 }
             }
 
+        }
+
+        /// <summary>
+        /// Lets the formatter build only the types that a TherapyDownloadsDT holds.
+        /// </summary>
+        private class TherapyDownloadsBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private static readonly Type[] therapyDownloadsTypes = new Type[] { typeof(TherapyDownloadsDT), typeof(List<DownloadDT>), typeof(DownloadDT),
+                typeof(TDP.Base.StoredTherapyDataTypes), typeof(TDP.Base.TransportTypes), typeof(List<TDPPartial.ChannelSet>), typeof(TDPPartial.ChannelSet) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Array.Find(therapyDownloadsTypes, t => t.FullName == typeName);
+                if (type == null)
+                {
+                    throw new System.Runtime.Serialization.SerializationException("Type not allowed in therapy downloads: " + typeName);
+                }
+                return type;
+            }
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Encore.BL.DataParsing
         /// <summary>
         /// Stores an export file's Download element for the interaction its EntityID maps to;
         /// false with nothing stored when it is unmapped or its data is not valid, true with
-        /// nothing stored when the interaction is already complete.
+        /// nothing stored and deleteInteractionId left 0 when the interaction is already complete.
         /// </summary>
         public static bool InsertXMLTherapyDeviceData(int companyId, XmlDocument download, int patientId, ref int deleteInteractionId, ref string interactionEntityId, ref bool insertTimeout)
         {
@@ -34,11 +34,11 @@ namespace Encore.BL.DataParsing
             {
                 return false;
             }
-            deleteInteractionId = interactionId;
             if (bida.IsImportComplianceInteractionComplete(companyId, interactionEntityId))
             {
                 return true;
             }
+            deleteInteractionId = interactionId;
 
             byte[] data = Encoding.UTF8.GetBytes(download.OuterXml);
             PatientTherapyDeviceData ptd = TherapyDataConversion.ConvertByteArrayToPTD(data, StoredTherapyDataTypes.XmlDownload);
