@@ -104,10 +104,9 @@ namespace Encore.BulkImport
                     }
                     else if (work.ImportJobType == EDIComplianceImportJobType.TherapyDeviceData)
                     {
-                        TherapyDownloadsDT therapyDownloads = null;
                         BinaryFormatter binaryFormatter = new BinaryFormatter();
                         binaryFormatter.Binder = new TherapyDownloadsBinder();
-                        therapyDownloads = (TherapyDownloadsDT)binaryFormatter.Deserialize(stream);
+                        TherapyDownloadsDT therapyDownloads = (TherapyDownloadsDT)binaryFormatter.Deserialize(stream);
                         stream.Dispose();
                         stream = null;
                                     
@@ -383,11 +382,11 @@ namespace Encore.BulkImport
 
                                     if (patientNode.Attributes["PatientGUID"].Value.Trim().Length > 0)
                                     {
-                                        string _entityId = new Guid(patientNode.Attributes["PatientGUID"].Value).ToString();
+                                        string entityId = new Guid(patientNode.Attributes["PatientGUID"].Value).ToString();
 
-                                        if (_entityId.Length > 0)
+                                        if (entityId.Length > 0)
                                         {
-                                            patientId = this.bulkImportFacade.GetImportEntityEncoreAnywhereID(companyId, EntityType.Patient1_0, _entityId.ToString());
+                                            patientId = this.bulkImportFacade.GetImportEntityEncoreAnywhereID(companyId, EntityType.Patient1_0, entityId);
                                         }
 
                                         if (patientId > 0)
@@ -413,10 +412,10 @@ namespace Encore.BulkImport
                                             }
 
                                             bool earlierInsertTimeOut = insertTimeOut;
-                                            bool isDownloadsAdd = false;
+                                            bool downloadsNotAdded = false;
                                             if (!AddEDIDownloads(xmlDownloads, patientId, companyId, userName, out insertTimeOut))
                                             {
-                                                isDownloadsAdd = true;
+                                                downloadsNotAdded = true;
                                                 allInteractionsSuccessful = false;
                                             }
 
@@ -434,7 +433,7 @@ namespace Encore.BulkImport
                                             // An earlier patient's time-out still holds for the whole file.
                                             insertTimeOut = insertTimeOut || earlierInsertTimeOut;
 
-                                            if (isDownloadsAdd)
+                                            if (downloadsNotAdded)
                                             {
                                                 Log.LogWarn("EncoreLegacyDataImport:Import - One or more interactions not imported for patient id " + patientId + ".",
                                                         MethodBase.GetCurrentMethod().DeclaringType);
@@ -442,7 +441,7 @@ namespace Encore.BulkImport
                                         }
                                         else
                                         {
-                                            throw new XMLImportException("Patient with matching EntityID does not exist in database, EntityID: " + _entityId.ToString() + ", CompanyID:" + companyId.ToString(), XMLImportException.ErrorCodes.ImportFailed);
+                                            throw new XMLImportException("Patient with matching EntityID does not exist in database, EntityID: " + entityId + ", CompanyID:" + companyId.ToString(), XMLImportException.ErrorCodes.ImportFailed);
                                         }
                                     }
                                     else
@@ -501,7 +500,6 @@ namespace Encore.BulkImport
                     {
                         try
                         {
-                            interactionBase = null;
                             interactionBase = interactions[i];
 
                             interactionBase.PatientID = patientId;
@@ -511,14 +509,14 @@ namespace Encore.BulkImport
                                 if (interactionBase.InteractionID > 0)
                                 {
                                     bool insertSuccessful = true;
-                                            AddEDIInteraction(interactionBase, companyId, userName, out insertSuccessful);
+                                    AddEDIInteraction(interactionBase, companyId, userName, out insertSuccessful);
 
-                                            if (!insertSuccessful)
-                                            {
-                                                this.bulkImportFacade.DeleteEDIComplianceInteractionStub(interactionBase.InteractionID, userName, companyId);
+                                    if (!insertSuccessful)
+                                    {
+                                        this.bulkImportFacade.DeleteEDIComplianceInteractionStub(interactionBase.InteractionID, userName, companyId);
 
-                                                isValid = false;
-                                            }
+                                        isValid = false;
+                                    }
 
                                     this.bulkImportFacade.UpdateImportComplianceInteractionStatus(companyId, interactionBase.EntityId); 
                                 }
@@ -526,12 +524,7 @@ namespace Encore.BulkImport
                         }
                         catch (System.Exception ex)
                         {
-                            object[] logData = new object[] { "Unable to insert Interaction for Patient ID : ",
-                                                            patientId, 
-                                                            " Interaction ID : ",
-                                                            interactionBase.InteractionID };
-
-                            Log.LogError(string.Concat(logData), ex,
+                            Log.LogError("Unable to insert Interaction for Patient ID : " + patientId + " Interaction ID : " + interactionBase.InteractionID, ex,
                                 MethodBase.GetCurrentMethod().DeclaringType);
                         
                             isValid = false;
@@ -588,7 +581,7 @@ namespace Encore.BulkImport
             bool isValid = true;
             insertTimeOut = false; 
 
-            bool reinsertDownload = true;
+            bool downloadImported = true;
 
             int compliancePushPause = Config.GetInt("EDIComplianceProcessPause", 0);
 
@@ -611,7 +604,7 @@ namespace Encore.BulkImport
                             tranMgr.BeginTransaction();
                             string interactionEntityId = string.Empty;
 
-                            reinsertDownload = DataStore.InsertXMLTherapyDeviceData(companyId, download, patientId, ref deleteInteractionId, ref interactionEntityId, ref insertTimeOut);
+                            downloadImported = DataStore.InsertXMLTherapyDeviceData(companyId, download, patientId, ref deleteInteractionId, ref interactionEntityId, ref insertTimeOut);
 
                             if (!insertTimeOut)
                             {
@@ -628,18 +621,17 @@ namespace Encore.BulkImport
 
                             if (insertTimeOut)
                             {
-                                insertTimeOut = true;
                                 tranMgr.RollbackTransaction();
                                 continue;
                             }
                             else
                             {
-                                if (!reinsertDownload)
+                                if (!downloadImported)
                                 {
                                     isValid = false;
                                 }
                                 tranMgr.CommitTransaction();
-                                downloadCommitted = reinsertDownload && deleteInteractionId > 0;
+                                downloadCommitted = downloadImported && deleteInteractionId > 0;
                             }
                         }
                         catch (System.Exception ex)
