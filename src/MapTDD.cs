@@ -117,7 +117,7 @@ namespace Encore.BulkImport
             // taken to already hold them.
             if (this._downloadInteractionContainer.SerialzedType != Zentevik.Obtedex.TherapyDataContainers.Base.StoredTherapyDataTypes.PatientTherapyDevice)
             {
-                TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions((Zentevik.Obtedex.TherapyDataContainers.PTD.PatientTherapyDeviceData)this._therapyDeviceData);
+                TherapyDataConversion.IntegrateWaveformDataIntoPTDSessions(this._therapyDeviceData);
             }
 
             // Set after the copy above, so every result is tagged as bulk import whatever
@@ -125,7 +125,7 @@ namespace Encore.BulkImport
             _therapyDeviceData.TransportSource = Zentevik.Obtedex.TherapyDataContainers.Base.TransportTypes.BulkImport;
 
             //verify that our new therapy device data is valid
-            ValidationResults results = TherapyDataValidation.ValidateTherapyDeviceData((Zentevik.Obtedex.TherapyDataContainers.PTD.PatientTherapyDeviceData)_therapyDeviceData);
+            ValidationResults results = TherapyDataValidation.ValidateTherapyDeviceData(_therapyDeviceData);
 
             if (!results.IsValid)
             {
