@@ -41,17 +41,15 @@ namespace Encore.BulkImport
             {
                 if (em.EntityId.Length > 0)
                 {
-                    listEntriesReminder = new List<EntityMapping>();
                     this._bulkImportFacade.GetReminderMappings(em.EAGuid, out listEntriesReminder);
 
-                    listEntriesInteraction = new List<EntityMapping>();
                     this._bulkImportFacade.GetInteractionMappings(em.EAGuid, out listEntriesInteraction);
 
-                    PatientEntityMapping _patientEM = new PatientEntityMapping();
-                    _patientEM.PatientGuid          = new Guid(em.EntityId);
-                    _patientEM.ReminderMappings     = listEntriesReminder;
-                    _patientEM.InteractionMappings  = listEntriesInteraction;
-                    _patientEntityMappings.Add(_patientEM);
+                    PatientEntityMapping patientEntityMapping = new PatientEntityMapping();
+                    patientEntityMapping.PatientGuid          = new Guid(em.EntityId);
+                    patientEntityMapping.ReminderMappings     = listEntriesReminder;
+                    patientEntityMapping.InteractionMappings  = listEntriesInteraction;
+                    _patientEntityMappings.Add(patientEntityMapping);
                 }
             }
         }
