@@ -45,7 +45,7 @@ namespace Encore.BulkImport
         public void CalculatePatientQuickAndUsageScores(int patientID)
         {
 
-            EncoreIdentity identity = System.Threading.Thread.CurrentPrincipal.Identity as EncoreIdentity;
+            EncoreIdentity identity = Thread.CurrentPrincipal.Identity as EncoreIdentity;
             // A missing identity or name is stored as an empty user name rather than null.
             CalculatePatientQuickAndUsageScores(patientID, (identity == null) || (identity.Name == null) ? "" : identity.Name);
         }
@@ -81,7 +81,7 @@ namespace Encore.BulkImport
             ptdDataAccess.UpdateQuickAndUsageScores(patientId, usageScore, total, quickScore, user, null);
         }
 
-        private int? CalculateQuickScore(int minUsuageHours, int baseDaysCompliance)
+        private int? CalculateQuickScore(int minUsageHours, int baseDaysCompliance)
         {
             DateTime? firstUsageDate = null;
             DateTime? lastUsageDate = null;
@@ -92,7 +92,6 @@ namespace Encore.BulkImport
 
             // Find the start hour from the clinic and add it to offset FirstUsageTime
             int startHour = PatientFacade.Factory().GetPatientStartOfDayHour(_patientId);
-            TimeSpan startOfDayOffset = TimeSpan.FromHours(startHour);
             double timeZoneOffset = OfficeFacade.Factory().GetTzOffsetByPatient(_patientId).TimeZoneOffset;
 
             if (firstUsageDate != null)
@@ -123,7 +122,7 @@ namespace Encore.BulkImport
                         {
                             float usageTime = usageByTime[date];
                             // Usage values are compared in seconds, so e.g. 4 hours becomes 14400.
-                            if (usageTime >= minUsuageHours * SECONDSPERHOUR)
+                            if (usageTime >= minUsageHours * SECONDSPERHOUR)
                             {
                                 totalUsageDays++;
                             }
@@ -152,7 +151,6 @@ namespace Encore.BulkImport
             
             // Find the start hour from the clinic and add it to offset FirstUsageTime
             int startHour = PatientFacade.Factory().GetPatientStartOfDayHour(_patientId);
-            TimeSpan startOfDayOffset = TimeSpan.FromHours(startHour);
             double timeZoneOffset = OfficeFacade.Factory().GetTzOffsetByPatient(_patientId).TimeZoneOffset;
 
             if (firstUsageDate != null)
