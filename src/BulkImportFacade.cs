@@ -55,7 +55,7 @@ namespace Encore.BulkImport
 		{
 			// This starting value is replaced in every listed case. Any code not listed throws, so
 			// this value is never returned.
-			Encore.DataContainers.ImportJobStatusCode status = ImportJobStatusCode.BILL_DATE_INVALID;
+			ImportJobStatusCode status = ImportJobStatusCode.BILL_DATE_INVALID;
 
 			switch (importError)
 			{
@@ -134,9 +134,7 @@ namespace Encore.BulkImport
 		#region EDI Bulk Import Methods
 		public List<EDIJobSet> GetActiveEDIJobSetsForCompany(int companyId)
 		{
-			List<EDIJobSet> jobSets;
-			jobSets = this._bida.GetEDIJobSetsForCompany(companyId, true);
-			return jobSets;
+			return this._bida.GetEDIJobSetsForCompany(companyId, true);
 		}
 
 		/// <summary>
@@ -487,8 +485,8 @@ namespace Encore.BulkImport
         {
             // All mappings are added in one transaction, so a failure on any of them rolls back
             // the ones already added in this call.
-            IDALTransaction Transaction = (IDALTransaction)DIContext.GetObject("DALTransaction");
-            Transaction.BeginTransaction();
+            IDALTransaction transaction = (IDALTransaction)DIContext.GetObject("DALTransaction");
+            transaction.BeginTransaction();
             try
             {
                 foreach (EntityMapping newMapping in entityMappings)
@@ -500,11 +498,11 @@ namespace Encore.BulkImport
                         _bida.AddEntityMapping(username, companyId, newMapping);
                     }
                 }
-                Transaction.CommitTransaction();
+                transaction.CommitTransaction();
             }
             catch (System.Exception ex)
             {
-                Transaction.RollbackTransaction();
+                transaction.RollbackTransaction();
                 // Any failure comes out as DataAccessException, with the cause kept as the inner
                 // exception.
                 throw new DataAccessException("Could not add entity mappings", ex);
@@ -657,8 +655,8 @@ namespace Encore.BulkImport
 					//Get em another round, dawg! @_@)
 					if (numToGetAgain > 0)
 					{
-						IList<int> entityJobIDs2 = _bida.GetEDIComplianceImportJobs(numToGetAgain, false);
-						foreach (int entityJobID in entityJobIDs2)
+						IList<int> normalPriorityJobIDs = _bida.GetEDIComplianceImportJobs(numToGetAgain, false);
+						foreach (int entityJobID in normalPriorityJobIDs)
 						{
 							entityJobIDs.Add(entityJobID);
 						}
@@ -703,10 +701,10 @@ namespace Encore.BulkImport
                 if (jobSet != null)
                 {
 					//2.) Notify User that job set is completed
-					INotifications bll = (INotifications)Encore.DI.DIContext.GetObject("Notifications");
+					INotifications notifications = (INotifications)DIContext.GetObject("Notifications");
 					// The notification goes to the set's company, and the flag is recorded under
 					// the set's user.
-					bll.GenerateEDIRelatedNotifications(jobSet.CompanyID,
+					notifications.GenerateEDIRelatedNotifications(jobSet.CompanyID,
 						NotificationEvent.EDI_ACTION,
 						NotificationType.EDI_JOB_SET_COMPLETED);
 
@@ -747,7 +745,7 @@ namespace Encore.BulkImport
         /// <param name="stallTime"></param>
         /// <param name="jobsToNotRecover"></param>
         /// <returns></returns>
-		public System.Collections.Generic.IList<int> RecoverStalledEDIEntityJobs(TimeSpan stallTime, System.Collections.Generic.IList<int> jobsToNotRecover)
+		public IList<int> RecoverStalledEDIEntityJobs(TimeSpan stallTime, IList<int> jobsToNotRecover)
         {
             // The list returned by data access is changed in place and then handed back to the
             // caller.
@@ -898,7 +896,7 @@ namespace Encore.BulkImport
 			// raising an error.
 			if (bTransition == false)
 			{
-				Encore.Logger.Log.LogWarn("Tried to go to invalid state. Current State  : " + iCurrent + "Wanted State  : " + iWanted, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+				Log.LogWarn("Tried to go to invalid state. Current State  : " + iCurrent + "Wanted State  : " + iWanted, System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 			}
 
 			return bTransition;
